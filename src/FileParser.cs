@@ -34,8 +34,8 @@ namespace Receipt
 
         /// <summary>
         /// Only the first field of the second line decides the file type. "A2" gives Evaluation,
-        /// while "A1", "A+" and "A-" count as a receipt. Any other token, including one
-        /// ParseReceipt would accept such as "N" or "CANCEL", gives Other.
+        /// while "A1", "A+", "A-" and the buyer's NIP line "N" count as a receipt. Any other token,
+        /// including one ParseReceipt would accept such as "CANCEL", gives Other.
         /// </summary>
         public InputFileType GetFileType()
         {
@@ -59,6 +59,7 @@ namespace Receipt
                     case "K":
                     case "T":
                     case "D":
+                    case "N":
                     case "L":
                     case "C":
                     case "I":

@@ -23,9 +23,9 @@ namespace Receipt
             try
             {
                 time = Elzabdr.ReadClock();
-                // "hh" is the 12-hour format with no AM/PM marker, so 14:05 appears as 02:05. The
-                // report puts a tab between date and time, while the XML uses a space.
-                report = new Report(0, "", false, new[] { Tuple.Create("type", "read_time"), Tuple.Create("date_time", String.Format("{0:yy.MM.dd\thh:mm}", time)) });
+                // "HH" is the 24-hour format. The report puts a tab between date and time, while
+                // the XML uses a space.
+                report = new Report(0, "", false, new[] { Tuple.Create("type", "read_time"), Tuple.Create("date_time", String.Format("{0:yy.MM.dd\tHH:mm}", time)) });
             }
             catch (ElzabdrException e)
             {
@@ -46,7 +46,7 @@ namespace Receipt
 
         public XElement GetXmlAnswer()
         {
-            return new XElement("date_time",String.Format("{0:yy.MM.dd hh:mm}", time));
+            return new XElement("date_time",String.Format("{0:yy.MM.dd HH:mm}", time));
         }
     }
 }

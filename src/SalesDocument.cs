@@ -35,6 +35,46 @@ namespace Receipt
         }
 
         /// <summary>
+        /// Sends the elements with their pauses, then cancels or ends the open document, as
+        /// SingleInvoice and SingleReceipt do.
+        /// </summary>
+        protected void SendElementsAndEnd()
+        {
+            foreach (var element in listOfElements)
+            {
+                // IndexOf returns the first match, so if the same element instance was added
+                // twice, a pause set on the later position will not fire.
+                if (pauseCollection.Contains(listOfElements.IndexOf(element)))
+                {
+                    this.Pause();
+                }
+                element.SendToPrinter();
+            }
+
+            if (cancel)
+            {
+                Elzabdr.ReceiptCancel();
+                Elzabdr.PrintControl();
+            }
+            else
+            {
+                if (this.discountSurcharge != null)
+                {
+                    // The mode argument is the sum of two flags, from 0 for a percentage
+                    // discount up to 2 for an amount surcharge; the two middle cases both give
+                    // 1.
+                    Elzabdr.ReceiptEndEx(this.discountSurcharge.amount, Convert.ToInt32(!this.discountSurcharge.isPercentage) + Convert.ToInt32(!this.discountSurcharge.isDiscount));
+                    Elzabdr.PrintControl();
+                }
+                else
+                {
+                    Elzabdr.ReceiptEnd();
+                    Elzabdr.PrintControl();
+                }
+            }
+        }
+
+        /// <summary>
         /// Records the index of the next element to be added, so the pause fires just before that
         /// element is sent.
         /// </summary>
@@ -146,7 +186,7 @@ namespace Receipt
 
         public Report GetReport()
         {
-            return new Report(0, "", false);
+            return this.report;
         }
 
         public XElement GetXmlAnswer()

@@ -107,38 +107,7 @@ namespace Receipt
                     Elzabdr.InvoiceBegin(this.number, this.purchaserName[0], purchaserName[1], purchaserName[2], purchaserName[3], purchaserName[4], purchaserName[5], NIP);
                 }
 
-                foreach (var element in listOfElements)
-                {
-                    // IndexOf returns the first match, so if the same element instance was added
-                    // twice, a pause set on the later position will not fire.
-                    if (pauseCollection.Contains(listOfElements.IndexOf(element)))
-                    {
-                        this.Pause();
-                    }
-                    element.SendToPrinter();
-                }
-
-                if (cancel)
-                {
-                    Elzabdr.ReceiptCancel();
-                    Elzabdr.PrintControl();
-                }
-                else
-                {
-                    if (this.discountSurcharge != null)
-                    {
-                        // The mode argument is the sum of two flags, from 0 for a percentage
-                        // discount up to 2 for an amount surcharge; the two middle cases both give
-                        // 1.
-                        Elzabdr.ReceiptEndEx(this.discountSurcharge.amount, Convert.ToInt32(!this.discountSurcharge.isPercentage) + Convert.ToInt32(!this.discountSurcharge.isDiscount));
-                        Elzabdr.PrintControl();
-                    }
-                    else
-                    {
-                        Elzabdr.ReceiptEnd();
-                        Elzabdr.PrintControl();
-                    }
-                }
+                this.SendElementsAndEnd();
                 report = new Report(0, "", false, new[] {Tuple.Create("type", "invoice"), Tuple.Create("invoice_number", this.number), Tuple.Create("unique_number", uniqueNumber)});
             }
             catch(ElzabdrException e)

@@ -1,20 +1,23 @@
+using Receipt.ElzabdrModule;
+
 namespace Receipt.ReceiptElements
 {
     /// <summary>
-    /// Holds an additional line number and text, but neither SendToPrinter nor the input-file line
-    /// outputs anything.
+    /// Holds an additional line number and text; SendToPrinter prints the text under that number,
+    /// and the element has no input-file line.
     /// </summary>
-    class PrintAdditionalLine : IReceiptElement
+    class AdditionalLine : IReceiptElement
     {
         public int lineNumber { get; private set; }         /* numer linii */
         public string text { get; private set; }            /* 40 znaków */
 
-        public PrintAdditionalLine(int lineNumber, string text) {
+        public AdditionalLine(int lineNumber, string text) {
             this.lineNumber = lineNumber;
             this.text = text;
         }
 
         public void SendToPrinter() {
+            Elzabdr.FillLines(this.lineNumber, SalesDocument.ToCurrentCodePage(this.text));
         }
 
         public string GetReceiptInputFileLine()
