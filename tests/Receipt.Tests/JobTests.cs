@@ -43,7 +43,7 @@ namespace Receipt.Tests
         {
             Printer printer = new Printer().Run("1\n+|Chleb|1|1|350\nK\n+|Maslo|1|1|700\n", "\n");
             Assert.Equal(0, printer.exitCode);
-            Assert.Single(printer.errorOutput.Split('\n').Where(line => line.Contains("Enter")));
+            Assert.Single(printer.errorOutput.Split('\n'), line => line.Contains("Enter"));
             Assert.Contains("TOTAL PLN 10.50", printer.Paper());
         }
 
