@@ -39,7 +39,9 @@ namespace Receipt
                         operations.AddRange(Program.Valuations(parser));
                         break;
                     case FileParser.InputFileType.Invoice:
-                        operations.Add(parser.ParseInvoice());
+                        SingleInvoice invoice = parser.ParseInvoice();
+                        invoice.PauseReceipt += Program.AskOperator;
+                        operations.Add(invoice);
                         break;
                     case FileParser.InputFileType.Evaluation:
                         operations.AddRange(Program.Valuations(parser));

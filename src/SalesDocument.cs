@@ -119,13 +119,14 @@ namespace Receipt
         }
 
         /// <summary>
-        /// Re-reads the CP1250 bytes as the system default code page, so the result carries correct
-        /// byte values only when that default is 1250.
+        /// Re-reads the CP1250 bytes as code page 1250, so the result keeps every character that
+        /// code page holds. Encoding.Default is UTF-8 on .NET, which would turn Polish letters into
+        /// replacement characters.
         /// </summary>
         public static string To1250(string notEncoded)
         {
             Byte[] win1250Bytes = Encoding.GetEncoding(1250).GetBytes(notEncoded);
-            String win1250Encoded = Encoding.Default.GetString(win1250Bytes);
+            String win1250Encoded = Encoding.GetEncoding(1250).GetString(win1250Bytes);
             return win1250Encoded;
         }
         
@@ -139,7 +140,7 @@ namespace Receipt
         public static string ToCurrentCodePage(string notEncoded)
         {
             Byte[] win1250Bytes = Encoding.GetEncoding(1250).GetBytes(notEncoded);
-            String win1250Encoded = Encoding.Default.GetString(win1250Bytes);
+            String win1250Encoded = Encoding.GetEncoding(1250).GetString(win1250Bytes);
             String encoded = Elzabdr.ConvertCStringFromCP1250ToCodePage(win1250Encoded);
             return encoded;
         }

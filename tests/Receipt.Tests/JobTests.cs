@@ -23,12 +23,12 @@ namespace Receipt.Tests
         [Fact]
         public void PrintsReceiptWithEveryElement()
         {
-            Printer printer = new Printer().Run("1\n+|Chleb|1|2|350\n+|Ser|2|1500|1000|kg|3\nI|50\nS|3|2|50\nZ|Butelka|1|50\nT\nD|1\n"
+            Printer printer = new Printer().Run("1\n+|Chleb|1|2|350\n+|Żółty ser|2|1500|1000|kg|3\nI|50\nS|3|2|50\nZ|Butelka|1|50\nT\nD|1\n"
                 + "N|1234567890\nL|1|Dziekujemy\nC|1|Gotowka|5000|1\nW|1|USD|4.00|100|400|1\nW|2|1000|4300|1|0|1\nW|3|EUR|1000|4.2505\nR|100|1\n+|never read\n");
             Assert.Equal(0, printer.exitCode);
             Assert.Equal("receipt", printer.Value("type"));
             string paper = printer.Paper();
-            Assert.Contains("Ser  1.500 kg x 10.00 = 15.00 B", paper);
+            Assert.Contains("Żółty ser  1.500 kg x 10.00 = 15.00 B", paper);
             Assert.Contains("discount -0.50 = 14.50", paper);
             Assert.Contains("PACKAGE RETURN Butelka 1 x 0.50 = -0.50", paper);
             Assert.Contains("1. Dziekujemy", paper);
@@ -91,7 +91,7 @@ namespace Receipt.Tests
         [Fact]
         public void PrintsShortInvoice()
         {
-            Printer printer = new Printer().Run("1\nF1|FV/1|Firma|ul. Polna 1|1234567890\n+|Chleb|1|2|350\n");
+            Printer printer = new Printer().Run("1\nF1|FV/1|Firma|ul. Polna 1|1234567890\nK\n+|Chleb|1|2|350\n", "\n");
             Assert.Equal("FV/1", printer.Value("invoice_number"));
             Assert.Contains("INVOICE FV/1\nBUYER:\nFirma\nul. Polna 1\nNIP 1234567890", printer.Paper());
         }
