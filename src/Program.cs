@@ -87,9 +87,10 @@ namespace Receipt
             foreach (IOperationOnPrinter operation in sent.Where(operation => operation.GetReport() != null))
             {
                 answer.Add(Program.ToXml(operation.GetReport()));
-                if (operation.GetXmlAnswer() != null)
+                XElement xml = operation.GetXmlAnswer();
+                if (xml != null)
                 {
-                    answer.Add(operation.GetXmlAnswer());
+                    answer.Add(xml);
                 }
             }
             Console.WriteLine(new XDocument(answer).ToString());

@@ -182,10 +182,11 @@ static int document_end(void)
     return save();
 }
 
-static int begin(int kind, const char *title, const char *number)
+static int begin(int kind, const char *title, const char *number, int onlyToJournal)
 {
     NEED(state == NONE, E_DOCUMENT_OPEN);
     state = kind;
+    journalOnly = onlyToJournal;
     memset(document, 0, sizeof document);
     lastRate = giveChange = usedLines = 0;
     lastValue = packages = paid = 0;
@@ -195,10 +196,9 @@ static int begin(int kind, const char *title, const char *number)
 
 /* Communication */
 
-int CommunicationInit(int port, int speed, int timeout)
+/* The printer answers on one serial port and one TCP port; it starts with no open document. */
+static int start_communication(void)
 {
-    trace("CommunicationInit %d %d %d", port, speed, timeout);
-    if (port != atoi(setting("ELZABDR_COM", "1"))) return E_NO_ANSWER;
     load();
     connected = 1;
     state = NONE;
@@ -206,12 +206,19 @@ int CommunicationInit(int port, int speed, int timeout)
     return save();
 }
 
+int CommunicationInit(int port, int speed, int timeout)
+{
+    trace("CommunicationInit %d %d %d", port, speed, timeout);
+    if (port != atoi(setting("ELZABDR_COM", "1"))) return E_NO_ANSWER;
+    return start_communication();
+}
+
 int CommunicationInit2(const char *ip, int port, int timeout)
 {
     trace("CommunicationInit2 %s %d %d", ip, port, timeout);
     if ((strcmp(ip, "localhost") && strcmp(ip, "127.0.0.1")) || port != atoi(setting("ELZABDR_TCP_PORT", "8001")))
         return E_NO_ANSWER;
-    return CommunicationInit(atoi(setting("ELZABDR_COM", "1")), 0, timeout);
+    return start_communication();
 }
 
 int CommunicationEnd(void)
@@ -251,9 +258,7 @@ int OnlinePrinter(int *online)
 int ReceiptBegin(int onlyToEJ)
 {
     CALL("ReceiptBegin %d", onlyToEJ);
-    NEED(state == NONE, E_DOCUMENT_OPEN);
-    journalOnly = onlyToEJ;
-    return begin(RECEIPT, "RECEIPT", onlyToEJ ? "(electronic journal only)" : "");
+    return begin(RECEIPT, "RECEIPT", onlyToEJ ? "(electronic journal only)" : "", onlyToEJ);
 }
 
 static int sale_line(int sale, const char *name, int rate, int quantity, int precision, const char *unit, int price)
@@ -482,7 +487,7 @@ int InvoiceBegin(const char *number, const char *name1, const char *name2, const
                  const char *name5, const char *name6, const char *nip)
 {
     CALL("InvoiceBegin %s %s %s %s %s %s %s %s", number, name1, name2, name3, name4, name5, name6, nip);
-    int error = begin(INVOICE, "INVOICE", number);
+    int error = begin(INVOICE, "INVOICE", number, 0);
     if (error) return error;
     print("BUYER:");
     print_lines(name1, name2, name3);
@@ -500,7 +505,7 @@ int InvoiceBeginEx(const char *number, const char *type, int copies, int printSi
     CALL("InvoiceBeginEx %s %s %d %d %s %s %s %s %s %s %s %s %s %s %s %s %s %s %s %s", number, type, copies,
          printSignatureFields, seller1, seller2, seller3, seller4, seller5, seller6, sellerSignature, buyer1, buyer2,
          buyer3, buyer4, buyer5, buyer6, buyerSignature, paymentDeadline, paymentForm);
-    int error = begin(INVOICE, "INVOICE", number);
+    int error = begin(INVOICE, "INVOICE", number, 0);
     if (error) return error;
     print("%s, copies: %d", type, copies);
     print("SELLER:");
@@ -515,6 +520,12 @@ int InvoiceBeginEx(const char *number, const char *type, int copies, int printSi
 }
 
 /* Pharmacy valuations */
+
+static void print_priced(int price, int quantity, int decimalPoint, int rate, int payment)
+{
+    print("price %s, value %s %c, payment %s", MONEY(price), MONEY(line_value(price, quantity, decimalPoint)),
+          'A' + rate - 1, MONEY(payment));
+}
 
 static void print_medicine(const char *name, const char *formAndDose, const char *packageContent, int quantity,
                            int decimalPoint, const char *unit)
@@ -534,8 +545,7 @@ int MedicineValuation(const char *name, const char *formAndDose, const char *pac
     print("MEDICINE VALUATION %s", prescription);
     print("accepted %s, prepared %s, released %s", accepted, prepared, released);
     print_medicine(name, formAndDose, packageContent, quantity, decimalPoint, unit);
-    print("price %s, value %s %c, payment %s", MONEY(price), MONEY(line_value(price, quantity, decimalPoint)),
-          'A' + rate - 1, MONEY(payment));
+    print_priced(price, quantity, decimalPoint, rate, payment);
     print_lines(line1, line2, line3);
     return document_end();
 }
@@ -595,8 +605,7 @@ int AddMedicineValuation(const char *name, const char *formAndDose, const char *
     NEED(state == PRESCRIPTION, E_NO_DOCUMENT);
     NEED(RATE_OK(rate), E_TAX_RATE);
     print_medicine(name, formAndDose, packageContent, quantity, decimalPoint, unit);
-    print("price %s, value %s %c, payment %s", MONEY(price), MONEY(line_value(price, quantity, decimalPoint)),
-          'A' + rate - 1, MONEY(payment));
+    print_priced(price, quantity, decimalPoint, rate, payment);
     return 0;
 }
 
