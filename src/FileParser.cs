@@ -464,9 +464,9 @@ namespace Receipt
                                 inv.AddElement(new CurrencyPayment(data[2], uint.Parse(data[3]), data[4]));
                             break;
                         case "R":
-                            // Unlike the receipt parser, an empty third field here is parsed
-                            // as-is.
-                            if (int.Parse(data.Count > 2 ? data[2] : "0") < 2)
+                            // As in the receipt parser, an empty or missing third field counts
+                            // as 0.
+                            if (int.Parse(data.Count > 2 ? data[2].Length > 0 ? data[2] : "0" : "0") < 2)
                                 inv.discountSurcharge = new DiscountSurcharge(true, int.Parse(data[1]), false, true);
                             else
                                 inv.discountSurcharge = new DiscountSurcharge(false, int.Parse(data[1]), false, true);

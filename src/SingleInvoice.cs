@@ -123,8 +123,8 @@ namespace Receipt
         }
 
         /// <summary>
-        /// Uses sellerName and the other detailed fields, so the short-form constructor leaves
-        /// sellerName null and this method throws on it.
+        /// The detailed form writes an "F2" line with the seller and the other detailed fields; the
+        /// short form, which has none of them, writes an "F1" line with its buyer lines and NIP.
         /// </summary>
         public override List<String> GetReceiptInputFileLines(Connection connection = null)
         {
@@ -133,12 +133,19 @@ namespace Receipt
             {
                 result.Add(connection.GetReceiptInputFileLine());
             }
-            result.Add("F2" + "\t" + number
+            if (this.isDetailed)
+            {
+                result.Add("F2" + "\t" + number
                                   + "\t" + type
                                   + "\t" + sellerName[0] + "\t" + sellerName[1] + "\t" + sellerName[2] + "\t" + sellerName[3] + "\t" + sellerName[4] + "\t" + sellerName[5] + "\t" + sellerSignature
                                   + "\t" + purchaserName[0] + "\t" + purchaserName[1] + "\t" + purchaserName[2] + "\t" + purchaserName[3] + "\t" + purchaserName[4] + "\t" + purchaserName[5] + "\t" + purchaserSignature
                                   + "\t" + paymentDeadline + "\t" + paymentForm
                                   + "\t" + numberOfCopies.ToString() + "\t" + Convert.ToInt32(printSignatureFields).ToString());
+            }
+            else
+            {
+                result.Add("F1" + "\t" + number + "\t" + String.Join("\t", purchaserName) + "\t" + NIP);
+            }
             foreach (var line in listOfElements)
             {
                 result.Add(line.GetReceiptInputFileLine());

@@ -183,11 +183,9 @@ namespace Receipt.OperationsOnPrinter
             {
                 try {
 
-                    // Here the unit is passed without code-page conversion, unlike in prescription
-                    // mode.
                     Elzabdr.CompoundingMedicineValuationBegin(SalesDocument.ToCurrentCodePage(name),
                     SalesDocument.ToCurrentCodePage(formAndDose), SalesDocument.ToCurrentCodePage(packageContent), quantity,
-                    decimalPoint, unit, SalesDocument.ToCurrentCodePage(accepted), SalesDocument.ToCurrentCodePage(prepared),
+                    decimalPoint, SalesDocument.ToCurrentCodePage(unit), SalesDocument.ToCurrentCodePage(accepted), SalesDocument.ToCurrentCodePage(prepared),
                     SalesDocument.ToCurrentCodePage(released), SalesDocument.ToCurrentCodePage(prescription));
 
                     foreach (MedicineComponent component in components) {

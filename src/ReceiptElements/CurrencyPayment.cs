@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Receipt.ElzabdrModule;
 
 namespace Receipt.ReceiptElements
@@ -58,8 +59,7 @@ namespace Receipt.ReceiptElements
         /// <summary>
         /// Kind 3. The base-currency equivalent is derived as value times rate, with halves rounded
         /// away from zero. For example, 1000 at rate "4.2505" gives 4250.5, which becomes 4251.
-        /// Double.Parse uses the current culture, so the decimal separator in the rate must match
-        /// it or parsing throws.
+        /// The rate's decimal separator may be ',' or '.', whatever the current culture.
         /// </summary>
         public CurrencyPayment(string currencyName, uint valueInAdditionalCurrency, string exchangeRate, bool isChange = false) {
             this.paymentType = 3;
@@ -67,7 +67,7 @@ namespace Receipt.ReceiptElements
             this.valueInAdditionalCurrency = valueInAdditionalCurrency;
             this.exchangeRate = exchangeRate;
             this.isChange = isChange;
-            this.equivalentInBaseCurrency = (uint)Math.Round((this.valueInAdditionalCurrency * Double.Parse(exchangeRate)), MidpointRounding.AwayFromZero);
+            this.equivalentInBaseCurrency = (uint)Math.Round((this.valueInAdditionalCurrency * Double.Parse(exchangeRate.Replace(',', '.'), CultureInfo.InvariantCulture)), MidpointRounding.AwayFromZero);
         }
 
         public void SendToPrinter() {

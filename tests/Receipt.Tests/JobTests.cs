@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -23,8 +24,11 @@ namespace Receipt.Tests
         [Fact]
         public void PrintsReceiptWithEveryElement()
         {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pl-PL");
             Printer printer = new Printer().Run("1\n+|Chleb|1|2|350\n+|Żółty ser|2|1500|1000|kg|3\nI|50\nS|3|2|50\nZ|Butelka|1|50\nT\nD|1\n"
                 + "N|1234567890\nL|1|Dziekujemy\nC|1|Gotowka|5000|1\nW|1|USD|4.00|100|400|1\nW|2|1000|4300|1|0|1\nW|3|EUR|1000|4.2505\nR|100|1\n+|never read\n");
+            CultureInfo.CurrentCulture = culture;
             Assert.Equal(0, printer.exitCode);
             Assert.Equal("receipt", printer.Value("type"));
             string paper = printer.Paper();
@@ -91,9 +95,10 @@ namespace Receipt.Tests
         [Fact]
         public void PrintsShortInvoice()
         {
-            Printer printer = new Printer().Run("1\nF1|FV/1|Firma|ul. Polna 1|1234567890\nK\n+|Chleb|1|2|350\n", "\n");
+            Printer printer = new Printer().Run("1\nF1|FV/1|Firma|ul. Polna 1|1234567890\nK\n+|Chleb|1|2|350\nR|100|\n", "\n");
             Assert.Equal("FV/1", printer.Value("invoice_number"));
             Assert.Contains("INVOICE FV/1\nBUYER:\nFirma\nul. Polna 1\nNIP 1234567890", printer.Paper());
+            Assert.Contains("DISCOUNT 1.00", printer.Paper());
         }
 
         [Fact]

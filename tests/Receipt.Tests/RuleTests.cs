@@ -117,9 +117,12 @@ namespace Receipt.Tests
             FileParser parser = Parse(receipt.Replace("A-\tApap\t3\t1\t1250\tg\t3", "A-\tApap\t3\t1\t1250\tg\t3\tr\tRP1\t500\t0"));
             Assert.Equal(receipt, string.Join("\n", parser.ParseReceipt().GetReceiptInputFileLines(parser.GetConnection())));
 
-            const string invoice = "localhost\t8001\t5\nF2\tFV/2\tFAKTURA\tS\tul. A\t\t\t\t\tJan\tK\tul. B\t\t\t\t\tAdam\t14 dni\tprzelew\t2\t1\n+\tChleb\t1\t2\t350\tszt.\t0";
-            parser = Parse(invoice);
-            Assert.Equal(invoice, string.Join("\n", parser.ParseInvoice().GetInvoiceInputFileLines(parser.GetConnection())));
+            foreach (string invoice in new[] { "localhost\t8001\t5\nF2\tFV/2\tFAKTURA\tS\tul. A\t\t\t\t\tJan\tK\tul. B\t\t\t\t\tAdam\t14 dni\tprzelew\t2\t1\n+\tChleb\t1\t2\t350\tszt.\t0",
+                "1\t9600\t5\nF1\tFV/1\tFirma\tul. Polna 1\t\t\t\t\t1234567890\n+\tChleb\t1\t2\t350\tszt.\t0" })
+            {
+                parser = Parse(invoice);
+                Assert.Equal(invoice, string.Join("\n", parser.ParseInvoice().GetInvoiceInputFileLines(parser.GetConnection())));
+            }
 
             foreach (string line in new[] { "O\t1", "P\t0\t2026\t1\t2\t2026\t12\t13", "X\t14\t5", "E" })
             {
