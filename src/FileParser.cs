@@ -98,7 +98,7 @@ namespace Receipt
         /// line needs at least 19 tab fields, because fields 11 to 18 feed the valuation document.
         /// </summary>
         public Dictionary<String, List<IValuation>> getValuations() {
-            var receiptAdvance = new Dictionary<String, List<IValuation>>();
+            var valuations = new Dictionary<String, List<IValuation>>();
             if (hasEvaluation()) {
                 try
                 {
@@ -106,7 +106,7 @@ namespace Receipt
                     {
                         var data = new List<string>(linesFromFile[i].Split('\t'));
                         PharmacyReceiptItem receiptItem;
-                        IValuation valuationReceipt;
+                        IValuation valuation;
                         switch (data[0])
                         {
                             case "A+":
@@ -120,15 +120,15 @@ namespace Receipt
                                 if (linesFromFile.Count > i + 1) {
                                     var additionalyData = new List<string>(linesFromFile[i+1].Split('\t'));
                                     if (additionalyData[0] == "") {
-                                        valuationReceipt = new CompoundingMedicineValuationDocument(receiptItem, data[11], data[12], data[13], data[14], data[15], data[16], data[17], data[18]);
-                                        (valuationReceipt as CompoundingMedicineValuationDocument).addComponent(new MedicineComponent(additionalyData[1], int.Parse(additionalyData[2]),
+                                        valuation = new CompoundingMedicineValuationDocument(receiptItem, data[11], data[12], data[13], data[14], data[15], data[16], data[17], data[18]);
+                                        (valuation as CompoundingMedicineValuationDocument).addComponent(new MedicineComponent(additionalyData[1], int.Parse(additionalyData[2]),
                                             int.Parse(additionalyData[3]), additionalyData[4], int.Parse(additionalyData[5])));
                                         for (int n = 1; linesFromFile.Count > i + n + 1; n++)
                                         {
                                             additionalyData = new List<string>(linesFromFile[i + n + 1].Split('\t'));
                                             if (additionalyData[0] == "")
                                             {
-                                                (valuationReceipt as CompoundingMedicineValuationDocument).addComponent(new MedicineComponent(additionalyData[1], int.Parse(additionalyData[2]),
+                                                (valuation as CompoundingMedicineValuationDocument).addComponent(new MedicineComponent(additionalyData[1], int.Parse(additionalyData[2]),
                                                     int.Parse(additionalyData[3]), additionalyData[4], int.Parse(additionalyData[5])));
                                             }
                                             else break;
@@ -136,9 +136,9 @@ namespace Receipt
                                         // Several valuations can share one prescription number, so
                                         // the list is created on first use and appended to
                                         // afterwards.
-                                        if (!receiptAdvance.ContainsKey(receiptItem.prescriptionNumber))
-                                            receiptAdvance.Add(receiptItem.prescriptionNumber, new List<IValuation>());
-                                        receiptAdvance[receiptItem.prescriptionNumber].Add(valuationReceipt);
+                                        if (!valuations.ContainsKey(receiptItem.prescriptionNumber))
+                                            valuations.Add(receiptItem.prescriptionNumber, new List<IValuation>());
+                                        valuations[receiptItem.prescriptionNumber].Add(valuation);
                                         // This break leaves only the switch. The outer loop still
                                         // visits the component lines, and since their first field
                                         // is empty they fall into the default case and are
@@ -146,17 +146,17 @@ namespace Receipt
                                         break;
                                     }
                                     else {
-                                        valuationReceipt = new MedicineValuationDocument(receiptItem, data[11], data[12], data[13], data[14], data[15], data[16], data[17], data[18]);
-                                        if (!receiptAdvance.ContainsKey(receiptItem.prescriptionNumber))
-                                            receiptAdvance.Add(receiptItem.prescriptionNumber, new List<IValuation>());
-                                        receiptAdvance[receiptItem.prescriptionNumber].Add(valuationReceipt);
+                                        valuation = new MedicineValuationDocument(receiptItem, data[11], data[12], data[13], data[14], data[15], data[16], data[17], data[18]);
+                                        if (!valuations.ContainsKey(receiptItem.prescriptionNumber))
+                                            valuations.Add(receiptItem.prescriptionNumber, new List<IValuation>());
+                                        valuations[receiptItem.prescriptionNumber].Add(valuation);
                                     }
                                 }
                                 else {
-                                    valuationReceipt = new MedicineValuationDocument(receiptItem, data[11], data[12], data[13], data[14], data[15], data[16], data[17], data[18]);
-                                    if (!receiptAdvance.ContainsKey(receiptItem.prescriptionNumber))
-                                        receiptAdvance.Add(receiptItem.prescriptionNumber, new List<IValuation>());
-                                    receiptAdvance[receiptItem.prescriptionNumber].Add(valuationReceipt);
+                                    valuation = new MedicineValuationDocument(receiptItem, data[11], data[12], data[13], data[14], data[15], data[16], data[17], data[18]);
+                                    if (!valuations.ContainsKey(receiptItem.prescriptionNumber))
+                                        valuations.Add(receiptItem.prescriptionNumber, new List<IValuation>());
+                                    valuations[receiptItem.prescriptionNumber].Add(valuation);
                                 }
                                 break;
                             default:
@@ -169,7 +169,7 @@ namespace Receipt
                     throw new ReceiptException("Error while parsing input file. Check if file have proper syntax", ex);
                 }
             }
-            return receiptAdvance;
+            return valuations;
         }
         
         /// <summary>
