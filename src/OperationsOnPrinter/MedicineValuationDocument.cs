@@ -89,9 +89,7 @@ namespace Receipt.OperationsOnPrinter
             // The value is price times quantity scaled by 10^decimalPoint, rounded with halves
             // away from zero. For example, price 1250 with quantity 1500 at decimalPoint 3 gives
             // 1250 × 1.5 = 1875.
-            double d1 = price;
-            double d2 = quantity / Math.Pow(10, decimalPoint);
-            this.value = (int)Math.Round(d1 * d2, MidpointRounding.AwayFromZero);
+            this.value = (int)Math.Round(price * (quantity / Math.Pow(10, decimalPoint)), MidpointRounding.AwayFromZero);
 
             this.isFirst = false;
             this.isLast = false;
@@ -120,9 +118,7 @@ namespace Receipt.OperationsOnPrinter
             this.line3 = line3;
 
             // Same value calculation as the other constructor.
-            double d1 = price;
-            double d2 = quantity / Math.Pow(10, decimalPoint);
-            this.value = (int)Math.Round(d1 * d2, MidpointRounding.AwayFromZero);
+            this.value = (int)Math.Round(price * (quantity / Math.Pow(10, decimalPoint)), MidpointRounding.AwayFromZero);
 
             this.isFirst = false;
             this.isLast = false;
