@@ -98,7 +98,7 @@ namespace Receipt
                 {
                     // Rates are named by letter in order, starting at 'A' (index 0 gives A, index
                     // 6 gives G).
-                    XElement tax_rate = new XElement(((char)(65 + i)).ToString());
+                    XElement tax_rate = new XElement(((char)('A' + i)).ToString());
                     switch(taxRates[i])
                     {
                         case 10000:

@@ -87,7 +87,7 @@ namespace Receipt
                 uniqueNumber = Elzabdr.ReadUniqueNumber();
                 if (listOfElements.Count == 0)
                 {
-                    report = new Report(0, "", false, new[] { Tuple.Create("type", "invoice"), Tuple.Create("invoice_number", this.number), Tuple.Create("unique_number", uniqueNumber.ToString()) });
+                    report = new Report(0, "", false, new[] { Tuple.Create("type", "invoice"), Tuple.Create("invoice_number", this.number), Tuple.Create("unique_number", uniqueNumber) });
                     return;
                 }
 

@@ -91,7 +91,7 @@ namespace Receipt.ReceiptElements
             // Only kind 3 has an input-file form, "W\t3\t..."; kinds 1 and 2 return an empty
             // string.
             if (this.paymentType == 3)
-                return ("W\t3" + "\t" + this.currencyName + "\t" + this.valueInAdditionalCurrency.ToString() + "\t" + this.exchangeRate.ToString());
+                return ("W\t3" + "\t" + this.currencyName + "\t" + this.valueInAdditionalCurrency.ToString() + "\t" + this.exchangeRate);
             return "";
         }
     }
